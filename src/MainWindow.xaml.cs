@@ -2985,7 +2985,7 @@ namespace PLMusicFileCollecter
             {
                 if (File.Exists(filePath))
                 {
-                    _ = Process.Start(filePath);
+                    _ = Process.Start(new ProcessStartInfo(filePath) { UseShellExecute = true });
                 }
                 else
                 {

@@ -91,8 +91,8 @@ namespace PLMusicFileCollecter
             {
                 // These are static, so they apply to every later tag write in the process, and
                 // opening a non-mp3 file does not reset them.
-                Tag.DefaultVersion = 3;
-                Tag.ForceDefaultVersion = true;
+                TagLib.Id3v2.Tag.DefaultVersion = 3;
+                TagLib.Id3v2.Tag.ForceDefaultVersion = true;
             }
 
             // 表示

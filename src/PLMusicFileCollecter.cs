@@ -55,7 +55,7 @@ namespace PLMusicFileCollecter
     }
     public enum OverWrite
     {
-        No, AddNum, Yes
+        No, AddNum, Yes, Ignore
     }
     public enum TagEnum
     {
