@@ -525,6 +525,7 @@ namespace PLMusicFileCollecter
             if (File.Exists(destPath))
                 overwrite = true;
             else overwrite = false;
+            bool destCreated = false;
 
             // A file copied unchanged keeps its tags and artwork, so no TagLib# pass follows.
             try
@@ -539,6 +540,7 @@ namespace PLMusicFileCollecter
                 using (FileStream sourceStream = File.Open(sourcePath, FileMode.Open, FileAccess.Read, FileShare.Read))
                 using (FileStream destStream = File.Create(destPath, Setting.FileBufferSize, FileOptions.Asynchronous))
                 {
+                    destCreated = true;
                     sourceStream.CopyTo(destStream, Setting.FileBufferSize);
                 }
 
@@ -579,9 +581,9 @@ namespace PLMusicFileCollecter
             }
             catch (Exception ex)
             {
-                // On any failure, whatever is at destPath is deleted and the exception text
-                // becomes the row message.
-                if (File.Exists(destPath))
+                // A failure after File.Create deletes the partly written destPath. Before that,
+                // destPath is untouched and stays. The exception text becomes the row message.
+                if (destCreated && File.Exists(destPath))
                 {
                     MyLib.DeleteFile(destPath);
                 }
@@ -615,9 +617,9 @@ namespace PLMusicFileCollecter
             uint year, disc, disckTotal, track, trackTotal;
 
             //①はまずソースファイルからタグ情報を全部取得する
-            using (var oldVer = TagLib.File.Create(sourcePath))
+            try
             {
-                try
+                using (var oldVer = TagLib.File.Create(sourcePath))
                 {
                     //タイトルの文字列チェック
                     TagLibService.ValidateString(oldVer.Tag.Title);
@@ -636,16 +638,16 @@ namespace PLMusicFileCollecter
                     trackTotal = TagLibService.GetTotal(false, oldVer, sourceExt);
                     track = oldVer.Tag.Track;
                 }
-                catch (Exception)
-                {
-                    return false;
-                }
+            }
+            catch (Exception)
+            {
+                return false;
             }
 
             //次に①で出した情報をすべて書き出しファイルに書き込む
-            using (var newVer = TagLib.File.Create(destPath))
+            try
             {
-                try
+                using (var newVer = TagLib.File.Create(destPath))
                 {
                     newVer.Tag.Performers = performers;
                     newVer.Tag.AlbumArtists = albumArtists;
@@ -680,10 +682,10 @@ namespace PLMusicFileCollecter
                     // If Save throws, the caller gets false and deletes the converted file.
                     newVer.Save();
                 }
-                catch (Exception)
-                {
-                    return false;
-                }
+            }
+            catch (Exception)
+            {
+                return false;
             }
 
             return true;
