@@ -835,8 +835,8 @@ namespace PLMusicFileCollecter
                 }
             });
 
-            // The undo works on the selected base folder, not on typed text.
-            string destFolderBaseText = string.Copy((string)ComboDestFolderBase.SelectedItem);
+            // The undo works on the base folder text, as the export does.
+            string destFolderBaseText = string.Copy(ComboDestFolderBase.Text);
             await Task.Run(() =>
             {
                 ExportService.UndoFileWrite(destFolderBaseText, progress);
@@ -1040,7 +1040,6 @@ namespace PLMusicFileCollecter
             if (MusicFilePreInfos.Count > 0)
             {
                 // Comment is the concatenation of the source, dest-folder and dest-file comments.
-                // The column sort for comments uses the same concatenation on the pre-infos.
                 foreach (MusicFilePreInfo preInfo in MusicFilePreInfos)
                 {
                     musicFileInfoService.MusicFileInfos.Add(new MusicFileInfo(
@@ -1732,10 +1731,13 @@ namespace PLMusicFileCollecter
 
 
             // 現在値の内容が合致すれば、コンボボックスに既にあるので、先頭に持っていく
-            var strCopy = string.Copy((string)this.ComboDestFolderBase.SelectedItem); // 取り出すときにうまくいかない
-            ComboDestFolderBase.Items.Remove(this.ComboDestFolderBase.SelectedItem);
-            ComboDestFolderBase.Items.Insert(0, strCopy);
-            ComboDestFolderBase.SelectedIndex = 0;
+            if (this.ComboDestFolderBase.SelectedItem != null)
+            {
+                var strCopy = string.Copy((string)this.ComboDestFolderBase.SelectedItem); // 取り出すときにうまくいかない
+                ComboDestFolderBase.Items.Remove(this.ComboDestFolderBase.SelectedItem);
+                ComboDestFolderBase.Items.Insert(0, strCopy);
+                ComboDestFolderBase.SelectedIndex = 0;
+            }
 
 
             // A base-folder change needs only a DestPartBase rebuild. Checks, selection and row
@@ -2470,9 +2472,10 @@ namespace PLMusicFileCollecter
                             case 0:
                                 // The displayed rows and the pre-infos are sorted by the same key
                                 // so that they stay in step. OrderBy is stable, so equal keys keep
-                                // their relative order in both lists.
+                                // their relative order in both lists. Checks are set on the rows, so
+                                // a pre-info takes its key from its row (Order).
                                 infoTmp = musicFileInfoService.MusicFileInfos.OrderBy(info => info.IsFileChecked).ToList();
-                                MusicFilePreInfos = MusicFilePreInfos.OrderBy(info => info.IsFileChecked).ToList(); // プロパティの再代入なので必要
+                                MusicFilePreInfos = MusicFilePreInfos.OrderBy(info => musicFileInfoService.MusicFileInfos[info.Order].IsFileChecked).ToList(); // プロパティの再代入なので必要
                                 break;
                             case 1:
                                 // IndexStr is parsed as a number, so "10" sorts after "9" rather
@@ -2509,9 +2512,9 @@ namespace PLMusicFileCollecter
                                 break;
                             case 8:
                                 infoTmp = musicFileInfoService.MusicFileInfos.OrderBy(info => info.Comment).ToList();
-                                // The pre-infos have no single Comment, so the same concatenation
-                                // used to build the row comment serves as the key.
-                                MusicFilePreInfos = MusicFilePreInfos.OrderBy(info => info.CommentSource + info.CommentDestFolder + info.CommentDestFile).ToList(); // プロパティの再代入なので必要
+                                // An export replaces the row comments, so a pre-info takes the
+                                // comment of its row (Order) as the key.
+                                MusicFilePreInfos = MusicFilePreInfos.OrderBy(info => musicFileInfoService.MusicFileInfos[info.Order].Comment).ToList(); // プロパティの再代入なので必要
                                 break;
                             default:
                                 UIEventEnd();
@@ -2528,7 +2531,7 @@ namespace PLMusicFileCollecter
                         {
                             case 0:
                                 infoTmp = musicFileInfoService.MusicFileInfos.OrderByDescending(info => info.IsFileChecked).ToList();
-                                MusicFilePreInfos = MusicFilePreInfos.OrderByDescending(info => info.IsFileChecked).ToList(); // プロパティの再代入なので必要
+                                MusicFilePreInfos = MusicFilePreInfos.OrderByDescending(info => musicFileInfoService.MusicFileInfos[info.Order].IsFileChecked).ToList(); // プロパティの再代入なので必要
                                 break;
                             case 1:
                                 infoTmp = musicFileInfoService.MusicFileInfos.OrderByDescending(info => int.Parse(info.IndexStr)).ToList(); // 【表示番号】リストビュー文字列情報
@@ -2560,7 +2563,7 @@ namespace PLMusicFileCollecter
                                 break;
                             case 8:
                                 infoTmp = musicFileInfoService.MusicFileInfos.OrderByDescending(info => info.Comment).ToList();
-                                MusicFilePreInfos = MusicFilePreInfos.OrderByDescending(info => info.CommentSource + info.CommentDestFolder + info.CommentDestFile).ToList(); // プロパティの再代入なので必要
+                                MusicFilePreInfos = MusicFilePreInfos.OrderByDescending(info => musicFileInfoService.MusicFileInfos[info.Order].Comment).ToList(); // プロパティの再代入なので必要
                                 break;
                             default:
                                 UIEventEnd();
