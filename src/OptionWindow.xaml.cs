@@ -170,9 +170,24 @@ namespace PLMusicFileCollecter
 
 		private void ButtonOK_Click(object sender, RoutedEventArgs e)
 		{
-			// Format, bitrate and the check boxes are written before validation. If validation
-			// then returns early, those changes are already applied even though the dialog stays
-			// open.
+			// Both texts are checked before any setting is written, so a dialog that stays open
+			// and is then cancelled leaves every setting as it was.
+			//その他のメタデータが存在しない場合、使用する文字列
+			if (Setting.regexNotForFilename.IsMatch(TextBoxAltMetadataStr.Text))
+			{
+				CustomMsgBox.Show(this, "\"各メタデータが存在しなかった場合に代用する文字列\"が不正です。", Setting.AppName);
+				TextBoxAltMetadataStr.Focus();
+				return;
+			}
+
+			//使用できない文字をこの文字で置換する
+			if (Setting.regexNotForFilename.IsMatch(TextBoxAltFilenameChar.Text))
+			{
+				CustomMsgBox.Show(this, "\"ファイル名に使用できない文字を置換する文字\"が不正です。", Setting.AppName);
+				TextBoxAltFilenameChar.Focus();
+				return;
+			}
+
 			ParamService.pStrage.MusicConvertFormat = (string)ComboConvertType.SelectedItem;
 
 			int b;
@@ -195,14 +210,6 @@ namespace PLMusicFileCollecter
 			ParamService.pStrage.ExportArtWork = CheckBoxExportArtWork.IsChecked == true;
 			ParamService.pStrage.IsSameTimeStamp = CheckBoxIsSameTimeStamp.IsChecked == true;
 
-			//その他のメタデータが存在しない場合、使用する文字列
-			if (Setting.regexNotForFilename.IsMatch(TextBoxAltMetadataStr.Text))
-			{
-				CustomMsgBox.Show(this, "\"各メタデータが存在しなかった場合に代用する文字列\"が不正です。", Setting.AppName);
-				TextBoxAltMetadataStr.Focus();
-				return;
-			}
-
 			if (ParamService.pStrage.AltMetadataStr != TextBoxAltMetadataStr.Text)
 			{
 				ParamService.pStrage.AltMetadataStr = TextBoxAltMetadataStr.Text;
@@ -213,14 +220,6 @@ namespace PLMusicFileCollecter
 				ParamService.pStrage.MetadataMaxLength = (int)SliderMetadataMaxLength.Value;
 			}
 
-			//使用できない文字をこの文字で置換する
-			if (Setting.regexNotForFilename.IsMatch(TextBoxAltFilenameChar.Text))
-			{
-				CustomMsgBox.Show(this, "\"ファイル名に使用できない文字を置換する文字\"が不正です。", Setting.AppName);
-				TextBoxAltFilenameChar.Focus();
-				return;
-			}
-			
 			if (ParamService.pStrage.AltFilenameChar1 != TextBoxAltFilenameChar.Text)
 			{
 				ParamService.pStrage.AltFilenameChar1 = TextBoxAltFilenameChar.Text;
