@@ -125,8 +125,8 @@ namespace PLMusicFileCollecter
                     TextBoxComposer.Text = string.Join(", ",TagLibService.TrimPluralTag(tagFile.Tag.Composers));
                     TextBoxComment.Text = string.Join(", ",new[]{TagLibService.GetComment(tagFile, extension)});
                     // Genres are joined with ';' and shown with ','; "Rock;Pop" becomes
-                    // "Rock,Pop".
-                    TextBoxGenre.Text = tagFile.Tag.JoinedGenres.Replace(';', ',');
+                    // "Rock,Pop". JoinedGenres is null when there is no genre.
+                    TextBoxGenre.Text = (tagFile.Tag.JoinedGenres ?? string.Empty).Replace(';', ',');
                     var y = TagLibService.GetYear(tagFile, extension);
                     TextBoxYear.Text = y == 0 ? string.Empty : y.ToString();
                     TextBoxTrackNumber.Text = ValidateNum(tagFile.Tag.Track);
