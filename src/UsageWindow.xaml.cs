@@ -30,22 +30,24 @@ namespace PLMusicFileCollecter
             // later openings.
             if(!Setting.MadeUsageHtml)
             {
-                string mdText = File.ReadAllText(Setting.UsageMdPath);
-                using (StreamWriter sw = File.CreateText(Setting.UsageHtmlPath))
+                try
                 {
-                    try
+                    string mdText = File.ReadAllText(Setting.UsageMdPath);
+                    using (StreamWriter sw = File.CreateText(Setting.UsageHtmlPath))
                     {
                         Markdig.Markdown.ToHtml(mdText, sw);
                         Setting.MadeUsageHtml = true;
                     }
-                    catch(Exception ex)
-                    {
-                        CustomMsgBox.Show(this, "使用方法が表示できません", Setting.AppName);
-                        errorFlag = true;
-                        // Closing on failure sets errorFlag so Window_Closing skips saving the
-                        // window rectangle and scroll position.
-                        this.Close();
-                    }
+                }
+                catch(Exception ex)
+                {
+                    CustomMsgBox.Show(this, "使用方法が表示できません", Setting.AppName);
+                    errorFlag = true;
+                    // Closing on failure sets errorFlag so Window_Closing skips saving the
+                    // window rectangle and scroll position. The closed window gets no page.
+                    this.Close();
+                    Mouse.OverrideCursor = null;
+                    return;
                 }
             }
             string prefix = string.Empty;
