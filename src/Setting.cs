@@ -13,7 +13,7 @@ namespace PLMusicFileCollecter
         internal static MainWindow mainWindow = null;
         internal static UsageWindow usageWindow = null;
         internal static string AppName = "PLMusicFileCollecter";
-        internal static string AppFolder = System.Environment.CurrentDirectory;
+        internal static string AppFolder = System.AppDomain.CurrentDomain.BaseDirectory;
         internal static string InfFileName = $"{AppName}.inf";
         /// <summary>
         /// All work files go under one fixed subfolder of the user temp folder.
