@@ -11,11 +11,10 @@ namespace PLMusicFileCollecter
         /// <returns>エラーなし：true</returns>
         internal static bool CheckDefinition(string filePathDef)
         {
-            // Only the two packs matter here. A pattern with no folder part yields a null folder
-            // pack even when it parses, so this returns false for a bare file-name pattern such as
-            // "[title]".
-            var (folderUnitPack, fileUnitPack, _ /* errMsg */) = MakeDefinitionUnitPack(filePathDef);
-            return folderUnitPack is not null && fileUnitPack is not null;    // フォルダー・ファイル名定義の正しさ
+            // Only the file pack matters here. A pattern with no folder part, such as "[title]",
+            // parses with a null folder pack, and a file pack is returned only on success.
+            var (_ /* folderUnitPack */, fileUnitPack, _ /* errMsg */) = MakeDefinitionUnitPack(filePathDef);
+            return fileUnitPack is not null;    // フォルダー・ファイル名定義の正しさ
         }
 
         /// <summary>
@@ -534,12 +533,12 @@ namespace PLMusicFileCollecter
                         {
                             var digitStr = match.Groups["digit"].Value;
                             var startStr = match.Groups["start"].Value;
-                            // The group holds only digits, but a start value longer than the int
-                            // range makes int.Parse throw OverflowException instead of returning
-                            // an error message.
-                            var startNum = int.Parse(startStr);
-                            // The start number is parsed before the width is checked, so a long
-                            // start value can throw even when the width is too large.
+                            // The group holds only digits, so only a start value beyond the int
+                            // range fails to parse; it is a syntax error.
+                            if (!int.TryParse(startStr, out var startNum))
+                            {
+                                return (null, checkPos, $@"{UnitTypeStrDic[unitTypeStr]}({unitTypeStr})の構文が正しくありません");
+                            }
                             if (digitStr.Length <= MaxDigit)
                             {
                                 return (new DefinitionUnit(UnitType.serial, digitStr.Length, startNum, ""), ep + 1, "");
