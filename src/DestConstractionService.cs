@@ -350,8 +350,8 @@ namespace PLMusicFileCollecter
         /// <param name="musicFilePreInfos"></param>
         private static void RenameDuplicatedFilename(string destFilePath, int duplicatedOrder, ref Dictionary<string, List<int>> DestFilePathDic, List<MusicFilePreInfo> musicFilePreInfos)
         {
-            // Unbounded search: n rises until "name-n" is absent from the claimed paths; the disk
-            // is not checked here.
+            // Unbounded search: n rises until "name-n" is absent from the claimed paths and from
+            // the disk.
             int n = 1;
             while (true)
             {
@@ -359,7 +359,8 @@ namespace PLMusicFileCollecter
                 string fileExt = System.IO.Path.GetExtension(destFilePath);
                 string reNamedFileItem = $"{fileBase}-{n}{fileExt}";
                 string reNamedFilePath = musicFilePreInfos[duplicatedOrder].DestFolder + reNamedFileItem;
-                if (!DestFilePathDic.Keys.Contains(reNamedFilePath))
+                if (!DestFilePathDic.Keys.Contains(reNamedFilePath)
+                    && !System.IO.File.Exists(reNamedFilePath))
                 {
                     musicFilePreInfos[duplicatedOrder].DestFile = reNamedFileItem;
                     musicFilePreInfos[duplicatedOrder].CommentDestFile += $"転送先ファイルが複数行で同一(重複)【\"-{n}\"を付加】。";
@@ -456,9 +457,8 @@ namespace PLMusicFileCollecter
                             }
                             else if (unit.Length == 2)
                             {
-                                // For example 2023 gives 23, while 2005 gives 5 without a leading
-                                // zero.
-                                filenameB.Append(mi.Year % 100);
+                                // For example 2023 gives 23, and 2005 gives 05.
+                                filenameB.Append((mi.Year % 100).ToString("D2"));
                             }
                         }
                         break;
@@ -480,8 +480,8 @@ namespace PLMusicFileCollecter
                         filenameB.Append(preInfo.SourceFile.Substring(0, preInfo.SourceFile.Length - preInfo.SourceFileExt.Length));
                         break;
                     case UnitType.extension:
-                        // Drops the leading dot; throws if the extension is empty.
-                        filenameB.Append(preInfo.SourceFileExt.Substring(1));
+                        // Drops the leading dot; a file without an extension adds nothing.
+                        filenameB.Append(preInfo.SourceFileExt.Length > 0 ? preInfo.SourceFileExt.Substring(1) : string.Empty);
                         break;
                     case UnitType.fileupdate:
                         DateTime dtu = mi.LastWriteTime;
@@ -630,7 +630,7 @@ namespace PLMusicFileCollecter
                     }
                     else if (unit.Length == 2)
                     {
-                        filenameB.Append(dateTimeValue.Year % 100);
+                        filenameB.Append((dateTimeValue.Year % 100).ToString("D2"));
                     }
                     break;
                 case "M":
