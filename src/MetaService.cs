@@ -411,8 +411,8 @@ namespace PLMusicFileCollecter
         {
             if (extension == ".mp3")
             {
-                // The false argument asks TagLib not to create a missing ID3v2 tag, so the tag may
-                // be null here.
+                // The false argument asks TagLib not to create a missing ID3v2 tag, but TagLib#
+                // gives every MPEG file one when it opens it, so the tag is not null here.
                 TagLib.Id3v2.Tag tag = (TagLib.Id3v2.Tag)tFile.GetTag(TagLib.TagTypes.Id3v2,false);
 
                 IEnumerable<TagLib.Id3v2.Frame> frames = tag.GetFrames(new TagLib.ByteVector(TagLibService.GetByteArray(Setting.TagCodeDic[tagEnum])));
@@ -424,7 +424,8 @@ namespace PLMusicFileCollecter
                 }
                 else
                 {
-                    return SplitFlameContent(frames.First().ToString()).ToArray();
+                    // ToString joins the values with "; ", so the values are joined with NUL here.
+                    return SplitFlameContent(string.Join("\u0000", ((TagLib.Id3v2.TextInformationFrame)frames.First()).Text)).ToArray();
                 }
             }
             else
