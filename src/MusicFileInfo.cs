@@ -1,18 +1,3 @@
-using System;
-using System.IO;
-using System.Windows;
-using System.Windows.Controls;
-using Newtonsoft.Json;
-using System.Windows.Markup;
-using System.Windows.Automation.Peers;
-using System.Windows.Automation.Provider;
-using System.Security.Cryptography;
-using System.Windows.Controls.Primitives;
-using Markdig;
-using System.Drawing.Printing;
-using TagLib;
-using File = System.IO.File;
-
 namespace PLMusicFileCollecter {
     #region CLASS_FILEINFO
     /// <summary>
