@@ -614,7 +614,7 @@ namespace PLMusicFileCollecter
             string[] performers, albumArtists, composers;
             string comment;
             string[] genres;
-            uint year, disc, disckTotal, track, trackTotal;
+            uint year, disc, discTotal, track, trackTotal;
 
             //①はまずソースファイルからタグ情報を全部取得する
             try
@@ -633,9 +633,9 @@ namespace PLMusicFileCollecter
                     genres = oldVer.Tag.Genres;
 
                     year = TagLibService.GetYear(oldVer, sourceExt);
-                    disckTotal = TagLibService.GetTotal(true, oldVer, sourceExt);
+                    trackTotal = TagLibService.GetTotal(true, oldVer, sourceExt);
                     disc = oldVer.Tag.Disc;
-                    trackTotal = TagLibService.GetTotal(false, oldVer, sourceExt);
+                    discTotal = TagLibService.GetTotal(false, oldVer, sourceExt);
                     track = oldVer.Tag.Track;
                 }
             }
@@ -661,8 +661,8 @@ namespace PLMusicFileCollecter
 
                     newVer.Tag.Year = year;
 
-                    //トータル 転写値,ディスクかどうか,転写先,拡張子
-                    TagLibService.SetTotal(disckTotal, true, newVer, destExt);
+                    //トータル 転写値,トラック数かどうか,転写先,拡張子
+                    TagLibService.SetTotal(trackTotal, true, newVer, destExt);
 
                     // Track and disc are written only when non-zero, because 0 means "not set" in
                     // TagLib#.
@@ -671,7 +671,7 @@ namespace PLMusicFileCollecter
                         newVer.Tag.Track = track;
                     }
 
-                    TagLibService.SetTotal(trackTotal, false, newVer, destExt);
+                    TagLibService.SetTotal(discTotal, false, newVer, destExt);
 
                     //disc転写
                     if (disc > 0)
