@@ -127,15 +127,15 @@ namespace PLMusicFileCollecter
                     // Genres are joined with ';' and shown with ','; "Rock;Pop" becomes
                     // "Rock,Pop". JoinedGenres is null when there is no genre.
                     TextBoxGenre.Text = (tagFile.Tag.JoinedGenres ?? string.Empty).Replace(';', ',');
-                    var y = TagLibService.GetYear(tagFile, extension);
-                    TextBoxYear.Text = y == 0 ? string.Empty : y.ToString();
+                    var year = TagLibService.GetYear(tagFile, extension);
+                    TextBoxYear.Text = year == 0 ? string.Empty : year.ToString();
                     TextBoxTrackNumber.Text = ValidateNum(tagFile.Tag.Track);
                     // true selects the track total and false the disc total; 0 is shown empty.
-                    var t = TagLibService.GetTotal(true, tagFile, extension);
-                    TextBoxTrackTotal.Text = t == 0 ? string.Empty : t.ToString();
+                    var trackTotal = TagLibService.GetTotal(true, tagFile, extension);
+                    TextBoxTrackTotal.Text = trackTotal == 0 ? string.Empty : trackTotal.ToString();
                     TextBoxDiscNumber.Text = ValidateNum(tagFile.Tag.Disc);
-                    var t2 = TagLibService.GetTotal(false, tagFile, extension);
-                    TextBoxDiscTotal.Text = t2 == 0 ? string.Empty : t2.ToString();
+                    var discTotal = TagLibService.GetTotal(false, tagFile, extension);
+                    TextBoxDiscTotal.Text = discTotal == 0 ? string.Empty : discTotal.ToString();
                 }
             }
             catch (Exception)
