@@ -629,7 +629,7 @@ namespace PLMusicFileCollecter
                     }
                     else
                     {
-                        buf.Append(s.ToString());
+                        buf.Append(s);
                         ++checkPos;
                     }
                 }

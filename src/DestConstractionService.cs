@@ -535,7 +535,7 @@ namespace PLMusicFileCollecter
             value = Setting.regexWhiteSpaceTail.Replace(value, "");
             if (Setting.regexNotForFilename.IsMatch(value))
             {
-                value = Setting.regexNotForFilename.Replace(value, ParamService.pStrage.AltFilenameChar1.ToString());
+                value = Setting.regexNotForFilename.Replace(value, ParamService.pStrage.AltFilenameChar1);
                 if (ParamService.pStrage.AltFilenameChar1.Length == 0)
                 {
                     commentB.Append("転送先" + folderOrFile + "の不可文字を削除。");

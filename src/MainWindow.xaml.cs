@@ -620,7 +620,7 @@ namespace PLMusicFileCollecter
 
 
             // 転送元フォルダーが空/不正だった場合
-            string error = ExistsSource((string)ComboSourceType.SelectedItem == "プレイリスト" ? true : false, ComboSource.Text);
+            string error = ExistsSource((string)ComboSourceType.SelectedItem == "プレイリスト", ComboSource.Text);
             if (error != string.Empty)
             {
                 _ = CustomMsgBox.Show(this, error, Setting.AppName);
@@ -1010,7 +1010,7 @@ namespace PLMusicFileCollecter
                 Setting.LatestUpdatePart = MakeListView.None;
                 // UI values are read here on the UI thread and copied into locals, because the
                 // lambda below runs on a worker thread and must not touch controls.
-                var contentType = (ContentType)(((string)this.ComboSourceType.SelectedItem) == "プレイリスト" ? ContentType.Playlist : ContentType.Folder);
+                var contentType = (string)this.ComboSourceType.SelectedItem == "プレイリスト" ? ContentType.Playlist : ContentType.Folder;
                 var sourceContainerPath = this.ComboSource.SelectedItem == null ? null : string.Copy((string)this.ComboSource.SelectedItem);
                 var destFolderBase = this.ComboDestFolderBase.SelectedItem == null ? null : string.Copy((string)this.ComboDestFolderBase.SelectedItem);
 
@@ -2889,7 +2889,7 @@ namespace PLMusicFileCollecter
             // ファイルの存在確認
             if (File.Exists(filePath))
             {
-                if (!NativeMethods.SHObjectProperties(IntPtr.Zero, 2, filePath, string.Empty))
+                if (!NativeMethods.SHObjectProperties(IntPtr.Zero, NativeMethods.SHOP_FILEPATH, filePath, string.Empty))
                 {
                     CustomMsgBox.Show(this, (isSource ? "転送元" : "転送先") + "ファイルのプロパティを表示できません。", Setting.AppName);
                 }

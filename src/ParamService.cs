@@ -152,7 +152,7 @@ namespace PLMusicFileCollecter
 			// already exist when this runs.
 			pStrage.MainWindowRect = ValidateWindowRectangle(pStrage.MainWindowRect, new Size(Application.Current.MainWindow.MinWidth, Application.Current.MainWindow.MinHeight));
 			pStrage.OptionWindowLeftTop = ValidateWindowLeftTop(pStrage.OptionWindowLeftTop);
-			pStrage.MetadataWindowRect = ValidateWindowRectangle(pStrage.MetadataWindowRect, new Size(windowMinimum.Width, windowMinimum.Height));
+			pStrage.MetadataWindowRect = ValidateWindowRectangle(pStrage.MetadataWindowRect, windowMinimum);
 
 			if (!string.IsNullOrWhiteSpace(pStrage.SourceType))
 			{
@@ -214,7 +214,7 @@ namespace PLMusicFileCollecter
 			// limit.
 			if (pStrage.MetadataMaxLength < MetadataMaxLengthMin || pStrage.MetadataMaxLength > MetadataMaxLengthMax)
 				pStrage.MetadataMaxLength = MetadataMaxLengthDefault;
-			if (pStrage.AltFilenameChar1 == null || Setting.regexNotForFilename.IsMatch(pStrage.AltFilenameChar1.ToString()))
+			if (pStrage.AltFilenameChar1 == null || Setting.regexNotForFilename.IsMatch(pStrage.AltFilenameChar1))
 				pStrage.AltFilenameChar1 = AltFilenameChar1Default;
 		}
 

@@ -48,14 +48,14 @@ namespace PLMusicFileCollecter
         /// whether the source extension is kept.
         /// </summary>
         public string MusicConvertFormat { get; set; } = "";
-        public int MusicBitrate { get; set; } = 256;
+        public int MusicBitrate { get; set; } = ParamService.MusicBitrateDefault;
         public bool ExportArtWork { get; set; } = true;
         public (double RectLeft, double RectTop) OptionWindowLeftTop { get; set; } = (10, 10);
         public string AltMetadataStr { get; set; } = "";
         /// <summary>
         /// Per-tag cap on characters taken from one metadata value when building names.
         /// </summary>
-        public int MetadataMaxLength { get; set; } = 150;
+        public int MetadataMaxLength { get; set; } = ParamService.MetadataMaxLengthDefault;
         /// <summary>
         /// Replaces characters not allowed in names; an empty value makes them be deleted instead.
         /// </summary>
