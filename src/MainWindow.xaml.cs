@@ -51,10 +51,10 @@ namespace PLMusicFileCollecter
 
 
             // メインウィンドウ領域
-            Left = ParamService.pStrage.MainWindowRect.Item1;
-            Top = ParamService.pStrage.MainWindowRect.Item2;
-            Width = ParamService.pStrage.MainWindowRect.Item3;
-            Height = ParamService.pStrage.MainWindowRect.Item4;
+            Left = ParamService.pStrage.MainWindowRect.RectLeft;
+            Top = ParamService.pStrage.MainWindowRect.RectTop;
+            Width = ParamService.pStrage.MainWindowRect.RectWidth;
+            Height = ParamService.pStrage.MainWindowRect.RectHeight;
 
             // UI操作イベント発生
             Setting.UIEventEnable = false;
@@ -1073,13 +1073,13 @@ namespace PLMusicFileCollecter
             // layout is done without freezing the thread that must do the layout.
             _ = Task.Run(() =>
             {
-                ScrollHorizontalAsync();
+                RestoreScrollPosition();
             });
         }
 
 
         // 記憶しておいたスクロールの位置に戻す
-        private void ScrollHorizontalAsync()
+        private void RestoreScrollPosition()
         {
             if (!Setting.NeedScrollPosition)
             {
@@ -3046,10 +3046,10 @@ namespace PLMusicFileCollecter
 
             // 音楽ファイルの情報を取得
             var lvi = (ListViewItem)sender;
-            TextBlock fileNameStr = MyLib.FindByName("TextBlockIndexStr", lvi) as TextBlock;
+            TextBlock indexTextBlock = MyLib.FindByName("TextBlockIndexStr", lvi) as TextBlock;
             // The row number is taken from the displayed index text, and the row is matched by
             // IndexNum, so IndexStr must be the number of IndexNum.
-            int indexNumTmp = fileNameStr.Text == null ? 0 : int.Parse(fileNameStr.Text);
+            int indexNum = indexTextBlock.Text == null ? 0 : int.Parse(indexTextBlock.Text);
 
 
             // [Ctrl]キーならば、転送先、何も押されていない場合は、転送元
@@ -3057,12 +3057,12 @@ namespace PLMusicFileCollecter
                 ((Keyboard.GetKeyStates(Key.RightCtrl) & KeyStates.Down) == KeyStates.Down))
             {
                 // 転送先に切り替え
-                ShowMetadataLog(false, indexNumTmp); // 引数は転送元=true / 転送先=false
+                ShowMetadataLog(false, indexNum); // 引数は転送元=true / 転送先=false
             }
             else
             {
                 // 転送元に切り替え
-                ShowMetadataLog(true, indexNumTmp); // 引数は転送元=true / 転送先=false
+                ShowMetadataLog(true, indexNum); // 引数は転送元=true / 転送先=false
             }
 
             UIEventEnd();
@@ -3195,14 +3195,14 @@ namespace PLMusicFileCollecter
             ResetListViewColumnNames();
 
 
-            (bool Ret, int StartA, int Counts) = musicFileInfoService.GetConsecutiveIndex();
-            if (!Ret)
+            (bool hasSelection, int start, int count) = musicFileInfoService.GetConsecutiveIndex();
+            if (!hasSelection)
             {
                 _ = CustomMsgBox.Show(this, "行が選択されていません。", Setting.AppName);
                 UIEventEnd();
                 return;
             }
-            if (Counts == 0)
+            if (count == 0)
             {
                 _ = CustomMsgBox.Show(this, "連続した行を選択してください", Setting.AppName);
                 UIEventEnd();
@@ -3210,7 +3210,7 @@ namespace PLMusicFileCollecter
             }
             // A block that already starts at row 0 cannot move up. This case is silent and not an
             // error.
-            if (StartA == 0) // 先頭行を選択していれば戻る
+            if (start == 0) // 先頭行を選択していれば戻る
             {
                 StatusBlockMain.Text = string.Empty; // エラーメッセージを消すだけ
                 UIEventEnd();
@@ -3219,7 +3219,7 @@ namespace PLMusicFileCollecter
 
 
             // 項目を上に移動
-            musicFileInfoService.MoveUpRows(StartA, Counts);
+            musicFileInfoService.MoveUpRows(start, count);
 
 
             // リストビューに反映する
@@ -3266,22 +3266,22 @@ namespace PLMusicFileCollecter
             ResetListViewColumnNames();
 
 
-            (bool Ret, int StartA, int Counts) = musicFileInfoService.GetConsecutiveIndex();
-            if (!Ret)
+            (bool hasSelection, int start, int count) = musicFileInfoService.GetConsecutiveIndex();
+            if (!hasSelection)
             {
                 _ = CustomMsgBox.Show(this, "行が選択されていません。または移動できません。", Setting.AppName);
                 UIEventEnd();
                 return;
             }
-            if (Counts == 0)
+            if (count == 0)
             {
                 _ = CustomMsgBox.Show(this, "連続した行を選択してください", Setting.AppName);
                 UIEventEnd();
                 return;
             }
-            // The last row of the block is StartA + Counts - 1. For example, with 10 rows, StartA
-            // 7 and Counts 3, the block ends at row 9, the last row, so it cannot move down.
-            if (StartA + Counts - 1 == musicFileInfoService.MusicFileInfos.Count - 1) // 最終行を選択していれば戻る
+            // The last row of the block is start + count - 1. For example, with 10 rows, start
+            // 7 and count 3, the block ends at row 9, the last row, so it cannot move down.
+            if (start + count - 1 == musicFileInfoService.MusicFileInfos.Count - 1) // 最終行を選択していれば戻る
             {
                 StatusBlockMain.Text = string.Empty; // エラーメッセージを消すだけ
                 UIEventEnd();
@@ -3290,7 +3290,7 @@ namespace PLMusicFileCollecter
 
 
             // 項目を下に移動
-            musicFileInfoService.MoveDownRows(StartA, Counts);
+            musicFileInfoService.MoveDownRows(start, count);
             await MakeMusicFileListViewPool(MakeListView.DestPartDefinition);
 
             StatusBlockMain.Text = string.Empty;

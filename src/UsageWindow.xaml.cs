@@ -18,10 +18,10 @@ namespace PLMusicFileCollecter
         public UsageWindow()
         {
             InitializeComponent();
-            this.Left = ParamService.pStrage.UsageWindowRect.Item1;
-            this.Top = ParamService.pStrage.UsageWindowRect.Item2;
-            this.Width = ParamService.pStrage.UsageWindowRect.Item3;
-            this.Height = ParamService.pStrage.UsageWindowRect.Item4;
+            this.Left = ParamService.pStrage.UsageWindowRect.RectLeft;
+            this.Top = ParamService.pStrage.UsageWindowRect.RectTop;
+            this.Width = ParamService.pStrage.UsageWindowRect.RectWidth;
+            this.Height = ParamService.pStrage.UsageWindowRect.RectHeight;
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
