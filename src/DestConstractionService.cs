@@ -320,17 +320,17 @@ namespace PLMusicFileCollecter
             // Assumes the path is a key in the dictionary; a missing key throws.
             if (DestFilePathsDic[destFilePath].Count > 1)
             {
-                List<int> vaildFileCheckeds = DestFilePathsDic[destFilePath]
+                List<int> validCheckedOrders = DestFilePathsDic[destFilePath]
                     .Where(order => musicFilePreInfos[order].IsRowValid && musicFilePreInfos[order].IsFileChecked)
                     .ToList();
                 //３重以上にはなり得ない状況なので、２重の場合のみに対応
-                if (vaildFileCheckeds.Count == 2)
+                if (validCheckedOrders.Count == 2)
                 {
                     // The first valid, checked row keeps the name; the second is renamed.
-                    int duplicatedOrder = vaildFileCheckeds[1];
-                    if (!musicFilePreInfos[vaildFileCheckeds[0]].CommentDestFile.Contains("転送先ファイルが複数行で同一(重複)。"))
+                    int duplicatedOrder = validCheckedOrders[1];
+                    if (!musicFilePreInfos[validCheckedOrders[0]].CommentDestFile.Contains("転送先ファイルが複数行で同一(重複)。"))
                     {
-                        musicFilePreInfos[vaildFileCheckeds[0]].CommentDestFile += "転送先ファイルが複数行で同一(重複)。";
+                        musicFilePreInfos[validCheckedOrders[0]].CommentDestFile += "転送先ファイルが複数行で同一(重複)。";
                     }
                     RenameDuplicatedFilename(destFilePath, duplicatedOrder, ref DestFilePathsDic, musicFilePreInfos);
                 }

@@ -58,7 +58,7 @@ namespace PLMusicFileCollecter
             return "";
         }
 
-        // ファイル更新基準日参照処理
+        // フォルダー選択処理
         public static string PickFolder(string folderPath)
         {
             using var fbd = new FolderBrowserDialog

@@ -425,7 +425,7 @@ namespace PLMusicFileCollecter
                 else
                 {
                     // ToString joins the values with "; ", so the values are joined with NUL here.
-                    return SplitFlameContent(string.Join("\u0000", ((TagLib.Id3v2.TextInformationFrame)frames.First()).Text)).ToArray();
+                    return SplitFrameContent(string.Join("\u0000", ((TagLib.Id3v2.TextInformationFrame)frames.First()).Text));
                 }
             }
             else
@@ -451,7 +451,7 @@ namespace PLMusicFileCollecter
         /// Multiple values in one frame are NUL-separated; blank pieces are dropped, so "A\0\0B"
         /// yields ["A", "B"].
         /// </summary>
-        private static string[] SplitFlameContent(string contentText)
+        private static string[] SplitFrameContent(string contentText)
         {
             if(string.IsNullOrWhiteSpace(contentText))
             {

@@ -254,7 +254,7 @@ namespace PLMusicFileCollecter
 		/// <returns>成功true</returns>
 		internal static bool DeleteEmptyFolder(string folderPath, string baseFolder)
 		{
-			// The trailing backslash makes the comparison with path at line 245 exact. "C:\a" and
+			// The trailing backslash makes the comparison with path below exact. "C:\a" and
 			// "C:\a\" are treated as the same base folder.
 			var baseFolder2 = baseFolder.EndsWith("\\") ? baseFolder : baseFolder + "\\";
 			var path = string.Copy(folderPath);

@@ -190,21 +190,21 @@ namespace PLMusicFileCollecter
 
 			ParamService.pStrage.MusicConvertFormat = (string)ComboConvertType.SelectedItem;
 
-			int b;
+			int bitrate;
 			if (ComboBitrate.Text.Contains("既定"))
 			{
 				// For example, "256k（既定）" minus 5 characters is "256", and "128k" minus 1
 				// character is "128".
-				b = int.Parse(ComboBitrate.Text.Substring(0, ComboBitrate.Text.Length - 5));
+				bitrate = int.Parse(ComboBitrate.Text.Substring(0, ComboBitrate.Text.Length - 5));
 			}
 			else
 			{
-				b = int.Parse(ComboBitrate.Text.Substring(0, ComboBitrate.Text.Length - 1));
+				bitrate = int.Parse(ComboBitrate.Text.Substring(0, ComboBitrate.Text.Length - 1));
 			}
 
-			if (ParamService.pStrage.MusicBitrate != b)
+			if (ParamService.pStrage.MusicBitrate != bitrate)
 			{
-				ParamService.pStrage.MusicBitrate = b;
+				ParamService.pStrage.MusicBitrate = bitrate;
 			}
 
 			ParamService.pStrage.ExportArtWork = CheckBoxExportArtWork.IsChecked == true;
