@@ -17,13 +17,13 @@ namespace PLMusicFileCollecter
         /// <param name="InfosSlim">ファイル集約リスト</param>
         /// <param name="destFolderBase">転送先フォルダーのルートフォルダー（空フォルダー削除の時に使う）</param>
         /// <param name="progress1">進捗バー更新用</param>
-        internal static void ExportMusicFile(List<(bool, string, string, string, string, string, bool)> InfosSlim, string destFolderBase, IProgress<(int, string, string)> progress1)
+        internal static void ExportMusicFile(List<(bool IsFileChecked, string SourceFolder, string SourceFile, string SourceFileExt, string DestFolder, string DestFile, bool IsRowValid)> InfosSlim, string destFolderBase, IProgress<(int RowIndex, string RowMessage, string Status)> progress1)
         {
             int count = 1;
-            // Only rows with both Item1 and Item7 set are exported, so the total uses the same
-            // filter as the loop. This keeps "(n / countMax)" in step with the rows actually
-            // processed.
-            int countMax = InfosSlim.Where(info => info.Item1 && info.Item7).Count();
+            // Only rows with both IsFileChecked and IsRowValid set are exported, so the total uses
+            // the same filter as the loop. This keeps "(n / countMax)" in step with the rows
+            // actually processed.
+            int countMax = InfosSlim.Where(info => info.IsFileChecked && info.IsRowValid).Count();
             // History is reset at the start of every run, so an undo only ever covers the most
             // recent export.
             ExportHistory.Clear();
@@ -33,7 +33,7 @@ namespace PLMusicFileCollecter
                 var info = InfosSlim[i];
 
                 //書き出し対象の場合
-                if (info.Item7 && info.Item1)
+                if (info.IsRowValid && info.IsFileChecked)
                 {
                     //ESCで処理を中断
                     if (Setting.BreakWriteProcess)
@@ -48,15 +48,15 @@ namespace PLMusicFileCollecter
                     progress1.Report((-1, string.Empty, $"ファイルを書き出しています... ({count++} / {countMax})"));
 
                     //そのファイルのパスを作成
-                    string sourcePath = info.Item2 + info.Item3;
-                    // Folder and file name are joined without a separator, so Item2 and Item5 must
-                    // already end with one.
-                    string destPath = info.Item5 + info.Item6;
+                    string sourcePath = info.SourceFolder + info.SourceFile;
+                    // Folder and file name are joined without a separator, so SourceFolder and
+                    // DestFolder must already end with one.
+                    string destPath = info.DestFolder + info.DestFile;
 
                     //拡張子はすべて小文字化して比較
-                    string sourceExt = info.Item4.ToLower();
+                    string sourceExt = info.SourceFileExt.ToLower();
                     // The destination extension comes from the destination file name. The source
-                    // extension comes from Item4 instead of the source path.
+                    // extension comes from SourceFileExt instead of the source path.
                     string destExt = Path.GetExtension(destPath).ToLower();
 
                     //書き出し対象ファイルの存在チェック
@@ -227,9 +227,9 @@ namespace PLMusicFileCollecter
                     //ffmpegで書き出ししてから当該ファイルにタグ情報などを書き込む
                     if (args.Count == 1)
                     {
-                        if (!Directory.Exists(info.Item5))
+                        if (!Directory.Exists(info.DestFolder))
                         {
-                            if (!MyLib.CreateFolder(info.Item5))
+                            if (!MyLib.CreateFolder(info.DestFolder))
                             {
                                 progress1.Report((i, "× 書き出し失敗: 転送先フォルダーが作成できませんでした", string.Empty));
                                 continue;
@@ -237,14 +237,14 @@ namespace PLMusicFileCollecter
                         }
 
                         //ffmpegで書き出し
-                        ProcessService.AsyncProcessWithStdOut(ffmpegPath, info.Item5, args[0].Item1);
+                        ProcessService.AsyncProcessWithStdOut(ffmpegPath, info.DestFolder, args[0].Arguments);
 
                         if (!FFmpegService.CheckAndCleanAfterProcess(args[0]))
                         {
                             progress1.Report((i, "× 書き出し失敗: 音楽ファイル形式の変換ができませんでした", string.Empty));
                             // Only empty folders are removed, and never above destFolderBase, so
                             // folders that existed before the run survive.
-                            MyLib.DeleteEmptyFolder(info.Item5, destFolderBase);
+                            MyLib.DeleteEmptyFolder(info.DestFolder, destFolderBase);
                             continue;
                         }
 
@@ -260,7 +260,7 @@ namespace PLMusicFileCollecter
                                     MyLib.DeleteFile(destPath);
                                 }
 
-                                MyLib.DeleteEmptyFolder(info.Item5, destFolderBase);
+                                MyLib.DeleteEmptyFolder(info.DestFolder, destFolderBase);
                             }
                             catch (Exception)
                             {
@@ -291,13 +291,13 @@ namespace PLMusicFileCollecter
                                         progress1.Report((i, "○ 書き出し済み: 上書きしました。タイムスタンプは転送元と同じにはできませんでした", string.Empty));
                                         // false marks an overwritten file, which undo will refuse
                                         // to delete. true marks a new file that undo may remove.
-                                        ExportHistory.Add((info.Item5, info.Item6, false));
+                                        ExportHistory.Add((info.DestFolder, info.DestFile, false));
                                         continue;
                                     }
                                     else
                                     {
                                         progress1.Report((i, "○ 書き出し済み: タイムスタンプは転送元と同じにはできませんでした", string.Empty));
-                                        ExportHistory.Add((info.Item5, info.Item6, true));
+                                        ExportHistory.Add((info.DestFolder, info.DestFile, true));
                                         continue;
                                     }
                                 }
@@ -306,19 +306,19 @@ namespace PLMusicFileCollecter
                             if (overwrite)
                             {
                                 progress1.Report((i, "○ 書き出し済み: 上書きしました。", string.Empty));
-                                ExportHistory.Add((info.Item5, info.Item6, false));
+                                ExportHistory.Add((info.DestFolder, info.DestFile, false));
                                 continue;
                             }
                             progress1.Report((i, "○ 書き出し済み", string.Empty));
-                            ExportHistory.Add((info.Item5, info.Item6, true));
+                            ExportHistory.Add((info.DestFolder, info.DestFile, true));
                             continue;
                         }
                     }
                     else if (args.Count == 2)
                     {
-                        if (!Directory.Exists(info.Item5))
+                        if (!Directory.Exists(info.DestFolder))
                         {
-                            if (!MyLib.CreateFolder(info.Item5))
+                            if (!MyLib.CreateFolder(info.DestFolder))
                             {
                                 progress1.Report((i, "× 書き出し失敗: 転送先フォルダーが作成できませんでした", string.Empty));
                                 continue;
@@ -326,16 +326,16 @@ namespace PLMusicFileCollecter
                         }
 
                         //ffmpegで書き出し
-                        ProcessService.AsyncProcessWithStdOut(ffmpegPath, info.Item5, args[0].Item1);
+                        ProcessService.AsyncProcessWithStdOut(ffmpegPath, info.DestFolder, args[0].Arguments);
 
                         if (!FFmpegService.CheckAndCleanAfterProcess(args[0]))
                         {
                             progress1.Report((i, "× 書き出し失敗: 音楽ファイル形式の変換ができませんでした", string.Empty));
-                            MyLib.DeleteEmptyFolder(info.Item5, destFolderBase);
+                            MyLib.DeleteEmptyFolder(info.DestFolder, destFolderBase);
                             continue;
                         }
                         //ffmpegでメタデータの削除を行う
-                        ProcessService.AsyncProcessWithStdOut(ffmpegPath, info.Item5, args[1].Item1);
+                        ProcessService.AsyncProcessWithStdOut(ffmpegPath, info.DestFolder, args[1].Arguments);
 
                         // In the two-step pipeline no TagLib# write happens, so only timestamps
                         // are handled after the second pass.
@@ -344,7 +344,7 @@ namespace PLMusicFileCollecter
                             progress1.Report((i, "× 書き出し失敗: メタデータの削除ができませんでした", string.Empty));
 
                             //空っぽのフォルダーができていたら削除する
-                            MyLib.DeleteEmptyFolder(info.Item5, destFolderBase);
+                            MyLib.DeleteEmptyFolder(info.DestFolder, destFolderBase);
                             continue;
                         }
                         else
@@ -366,13 +366,13 @@ namespace PLMusicFileCollecter
                                     if (overwrite)
                                     {
                                         progress1.Report((i, "○ 書き出し済み: 上書きしました。タイムスタンプは転送元と同じにはできませんでした", string.Empty));
-                                        ExportHistory.Add((info.Item5, info.Item6, false));
+                                        ExportHistory.Add((info.DestFolder, info.DestFile, false));
                                         continue;
                                     }
                                     else
                                     {
                                         progress1.Report((i, "○ 書き出し済み: タイムスタンプは転送元と同じにはできませんでした", string.Empty));
-                                        ExportHistory.Add((info.Item5, info.Item6, true));
+                                        ExportHistory.Add((info.DestFolder, info.DestFile, true));
                                         continue;
                                     }
                                 }
@@ -381,19 +381,19 @@ namespace PLMusicFileCollecter
                             if (overwrite)
                             {
                                 progress1.Report((i, "○ 書き出し済み: 上書きしました。", string.Empty));
-                                ExportHistory.Add((info.Item5, info.Item6, false));
+                                ExportHistory.Add((info.DestFolder, info.DestFile, false));
                                 continue;
                             }
                             progress1.Report((i, "○ 書き出し済み", string.Empty));
-                            ExportHistory.Add((info.Item5, info.Item6, true));
+                            ExportHistory.Add((info.DestFolder, info.DestFile, true));
                             continue;
                         }
                     }
                     else if (args.Count == 3)
                     {
-                        if (!Directory.Exists(info.Item5))
+                        if (!Directory.Exists(info.DestFolder))
                         {
-                            if (!MyLib.CreateFolder(info.Item5))
+                            if (!MyLib.CreateFolder(info.DestFolder))
                             {
                                 progress1.Report((i, "× 書き出し失敗: 転送先フォルダーが作成できませんでした", string.Empty));
                                 continue;
@@ -402,39 +402,39 @@ namespace PLMusicFileCollecter
 
                         //♪アート+変換ありの場合
                         //まずはアートワークを取り出す
-                        ProcessService.AsyncProcessWithStdOut(ffmpegPath, info.Item5, args[0].Item1);
+                        ProcessService.AsyncProcessWithStdOut(ffmpegPath, info.DestFolder, args[0].Arguments);
 
                         if (!FFmpegService.CheckAndCleanAfterProcess(args[0]))
                         {
                             progress1.Report((i, "× 書き出し失敗: アートワークの取り出しができませんでした", string.Empty));
-                            MyLib.DeleteEmptyFolder(info.Item5, destFolderBase);
+                            MyLib.DeleteEmptyFolder(info.DestFolder, destFolderBase);
                             continue;
                         }
 
                         //ffmpegで音楽ファイル形式の変換
-                        ProcessService.AsyncProcessWithStdOut(ffmpegPath, info.Item5, args[1].Item1);
+                        ProcessService.AsyncProcessWithStdOut(ffmpegPath, info.DestFolder, args[1].Arguments);
 
                         if (!FFmpegService.CheckAndCleanAfterProcess(args[1]))
                         {
                             progress1.Report((i, "× 書き出し失敗: 音楽ファイル形式の変換ができませんでした", string.Empty));
-                            MyLib.DeleteEmptyFolder(info.Item5, destFolderBase);
+                            MyLib.DeleteEmptyFolder(info.DestFolder, destFolderBase);
                             continue;
                         }
 
                         //taglib-sharpでメタデータマージ
-                        if (!WriteMetadata(sourcePath, args[1].Item2))
+                        if (!WriteMetadata(sourcePath, args[1].OutputPath))
                         {
                             progress1.Report((i, "× 書き出し失敗: メタデータの書き込みができませんでした", string.Empty));
 
                             //ffmpeg処理後のファイルを消して、空っぽのフォルダーができていたら削除する
                             try
                             {
-                                if (File.Exists(args[1].Item2))
+                                if (File.Exists(args[1].OutputPath))
                                 {
-                                    MyLib.DeleteFile(args[1].Item2);
+                                    MyLib.DeleteFile(args[1].OutputPath);
                                 }
 
-                                MyLib.DeleteEmptyFolder(info.Item5, destFolderBase);
+                                MyLib.DeleteEmptyFolder(info.DestFolder, destFolderBase);
                             }
                             catch (Exception)
                             {
@@ -444,22 +444,22 @@ namespace PLMusicFileCollecter
                         else
                         {
                             //最後にアートワークを書き込む
-                            if (args[2].Item1.StartsWith(" --add"))
+                            if (args[2].Arguments.StartsWith(" --add"))
                             {
                                 //mp4artでアート書き出し
-                                ProcessService.AsyncProcessWithStdOut(embedToolPath, info.Item5, args[2].Item1);
+                                ProcessService.AsyncProcessWithStdOut(embedToolPath, info.DestFolder, args[2].Arguments);
                             }
                             else
                             {
                                 //ffmpegで書き出し
-                                ProcessService.AsyncProcessWithStdOut(ffmpegPath, info.Item5, args[2].Item1);
+                                ProcessService.AsyncProcessWithStdOut(ffmpegPath, info.DestFolder, args[2].Arguments);
                             }
 
                             if (!FFmpegService.CheckAndCleanAfterProcess(args[2]))
                             {
                                 progress1.Report((i, "× 書き出し失敗: アートワークの書き込みができませんでした", string.Empty));
 
-                                MyLib.DeleteEmptyFolder(info.Item5, destFolderBase);
+                                MyLib.DeleteEmptyFolder(info.DestFolder, destFolderBase);
 
                                 continue;
                             }
@@ -482,13 +482,13 @@ namespace PLMusicFileCollecter
                                         if (overwrite)
                                         {
                                             progress1.Report((i, "○ 書き出し済み: 上書きしました。タイムスタンプは転送元と同じにはできませんでした", string.Empty));
-                                            ExportHistory.Add((info.Item5, info.Item6, false));
+                                            ExportHistory.Add((info.DestFolder, info.DestFile, false));
                                             continue;
                                         }
                                         else
                                         {
                                             progress1.Report((i, "○ 書き出し済み: タイムスタンプは転送元と同じにはできませんでした", string.Empty));
-                                            ExportHistory.Add((info.Item5, info.Item6, true));
+                                            ExportHistory.Add((info.DestFolder, info.DestFile, true));
                                             continue;
                                         }
                                     }
@@ -497,11 +497,11 @@ namespace PLMusicFileCollecter
                                 if (overwrite)
                                 {
                                     progress1.Report((i, "○ 書き出し済み: 上書きしました。", string.Empty));
-                                    ExportHistory.Add((info.Item5, info.Item6, false));
+                                    ExportHistory.Add((info.DestFolder, info.DestFile, false));
                                     continue;
                                 }
                                 progress1.Report((i, "○ 書き出し済み", string.Empty));
-                                ExportHistory.Add((info.Item5, info.Item6, true));
+                                ExportHistory.Add((info.DestFolder, info.DestFile, true));
                                 continue;
                             }
                         }
@@ -519,7 +519,7 @@ namespace PLMusicFileCollecter
         /// <param name="sourcePath">転送元のドライブレターを含んだフルパス</param>
         /// <param name="destPath">転送先のドライブレターを含んだフルパス</param>
         /// <returns>結果メッセージ</returns>
-        internal static string WriteSameContentsFile((bool, string, string, string, string, string, bool) info, string sourcePath, string destPath)
+        internal static string WriteSameContentsFile((bool IsFileChecked, string SourceFolder, string SourceFile, string SourceFileExt, string DestFolder, string DestFile, bool IsRowValid) info, string sourcePath, string destPath)
         {
             bool overwrite;
             if (File.Exists(destPath))
@@ -530,10 +530,10 @@ namespace PLMusicFileCollecter
             // A file copied unchanged keeps its tags and artwork, so no TagLib# pass follows.
             try
             {
-                if (!Directory.Exists(info.Item5))
+                if (!Directory.Exists(info.DestFolder))
                 {
                     // CreateDirectory also creates any missing parent folders.
-                    Directory.CreateDirectory(info.Item5);
+                    Directory.CreateDirectory(info.DestFolder);
                 }
 
                 // FileShare.Read lets other readers keep the source open during the copy.
@@ -559,12 +559,12 @@ namespace PLMusicFileCollecter
                     {
                         if (overwrite)
                         {
-                            ExportHistory.Add((info.Item5, info.Item6, false));
+                            ExportHistory.Add((info.DestFolder, info.DestFile, false));
                             return "○ 書き出し済み: 上書きしました。タイムスタンプは転送元と同じにはできませんでした。";
                         }
                         else
                         {
-                            ExportHistory.Add((info.Item5, info.Item6, true));
+                            ExportHistory.Add((info.DestFolder, info.DestFile, true));
                             return "○ 書き出し済み: タイムスタンプは転送元と同じにはできませんでした。";
                         }
                     }
@@ -572,11 +572,11 @@ namespace PLMusicFileCollecter
 
                 if (overwrite)
                 {
-                    ExportHistory.Add((info.Item5, info.Item6, false));
+                    ExportHistory.Add((info.DestFolder, info.DestFile, false));
                     return "○ 書き出し済み: 上書きしました。";
                 }
 
-                ExportHistory.Add((info.Item5, info.Item6, true));
+                ExportHistory.Add((info.DestFolder, info.DestFile, true));
                 return "○ 書き出し済み";
             }
             catch (Exception ex)
@@ -696,7 +696,7 @@ namespace PLMusicFileCollecter
         /// Each entry is (folder, file name, isNew). Only entries with isNew true may be deleted by
         /// undo.
         /// </summary>
-        internal static List<(string, string, bool)> ExportHistory = new List<(string, string, bool)>();
+        internal static List<(string Folder, string FileName, bool IsNew)> ExportHistory = new List<(string Folder, string FileName, bool IsNew)>();
 
         /// <summary>
         /// ファイル書き出し操作を元に戻します
@@ -715,9 +715,9 @@ namespace PLMusicFileCollecter
             for (int i = 0; i < ExportHistory.Count; i++)
             {
                 var info = ExportHistory[i];
-                string path = info.Item1;
-                string filename = info.Item2;
-                bool isNew = info.Item3;
+                string path = info.Folder;
+                string filename = info.FileName;
+                bool isNew = info.IsNew;
 
                 if (Setting.BreakUndoProcess)
                 {

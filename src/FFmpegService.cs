@@ -168,16 +168,16 @@ namespace PLMusicFileCollecter
         /// 書き出しの工程（引数, その工程が書き出すファイル）を作成する
         /// 1工程: 音声のみ変換 / 2工程: WAVへ変換してメタデータ削除 / 3工程: アートワーク取り出し, 変換, アートワーク書き込み
         /// </summary>
-        internal static List<(string, string)> MakeFFmpegArguments(MusicFormat musicFormat, PicFormat picFormat, string convertFormat, (bool, string, string, string, string, string, bool) info)
+        internal static List<(string Arguments, string OutputPath)> MakeFFmpegArguments(MusicFormat musicFormat, PicFormat picFormat, string convertFormat, (bool IsFileChecked, string SourceFolder, string SourceFile, string SourceFileExt, string DestFolder, string DestFile, bool IsRowValid) info)
         {
-            var steps = new List<(string, string)>();
+            var steps = new List<(string Arguments, string OutputPath)>();
             if (convertFormat == null || !CodecDic.ContainsKey(convertFormat))
             {
                 return steps;
             }
 
-            string sourcePath = info.Item2 + info.Item3;
-            string destPath = info.Item5 + info.Item6;
+            string sourcePath = info.SourceFolder + info.SourceFile;
+            string destPath = info.DestFolder + info.DestFile;
             string destExt = Path.GetExtension(destPath).ToLower();
 
             string codec = CodecDic[convertFormat];
@@ -233,13 +233,13 @@ namespace PLMusicFileCollecter
         /// 工程の出力ファイルを確認し、その工程が読んだ作業ファイルを削除する
         /// </summary>
         /// <returns>出力ファイルがあり空でなければtrue</returns>
-        internal static bool CheckAndCleanAfterProcess((string, string) step)
+        internal static bool CheckAndCleanAfterProcess((string Arguments, string OutputPath) step)
         {
-            string output = step.Item2;
+            string output = step.OutputPath;
             var outputInfo = new FileInfo(output);
             bool succeeded = outputInfo.Exists && outputInfo.Length > 0;
 
-            foreach (Match match in regexQuoted.Matches(step.Item1))
+            foreach (Match match in regexQuoted.Matches(step.Arguments))
             {
                 string path = match.Groups["path"].Value;
                 if (path != output && path.StartsWith(Setting.WorkFolder, StringComparison.OrdinalIgnoreCase) && File.Exists(path))

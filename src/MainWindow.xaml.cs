@@ -689,16 +689,16 @@ namespace PLMusicFileCollecter
             Setting.BreakWriteProcess = false;
 
             // 単一項目書き出し進捗状況通知
-            IProgress<(int, string, string)> progress = new Progress<(int, string, string)>(tupleResult =>
+            IProgress<(int RowIndex, string RowMessage, string Status)> progress = new Progress<(int RowIndex, string RowMessage, string Status)>(tupleResult =>
             {
-                if (tupleResult.Item1 >= 0) // 単一項目移動作成結果コメント
+                if (tupleResult.RowIndex >= 0) // 単一項目移動作成結果コメント
                 {
-                    musicFileInfoService.MusicFileInfos[tupleResult.Item1].Comment = tupleResult.Item2;
+                    musicFileInfoService.MusicFileInfos[tupleResult.RowIndex].Comment = tupleResult.RowMessage;
                 }
 
-                if (tupleResult.Item3.Length > 0)
+                if (tupleResult.Status.Length > 0)
                 {
-                    if (tupleResult.Item3 == "Break")
+                    if (tupleResult.Status == "Break")
                     {
                         // メインウィンドウがアクティブになる
                         WindowState = WindowState.Normal;
@@ -709,7 +709,7 @@ namespace PLMusicFileCollecter
 
                         UIEventEndEx();
                     }
-                    else if (tupleResult.Item3 == "End")
+                    else if (tupleResult.Status == "End")
                     {
                         WindowState = WindowState.Normal;
 
@@ -721,7 +721,7 @@ namespace PLMusicFileCollecter
                     }
                     else // ステータスバーにメッセージを表示する
                     {
-                        StatusBlockMain.Text = tupleResult.Item3;
+                        StatusBlockMain.Text = tupleResult.Status;
                     }
                 }
             });
@@ -729,7 +729,7 @@ namespace PLMusicFileCollecter
 
             // A snapshot of plain values is taken, so the worker thread never reads the bound
             // collection.
-            var MusicFileInfosSlim = new List<(bool, string, string, string, string, string, bool)>();
+            var MusicFileInfosSlim = new List<(bool IsFileChecked, string SourceFolder, string SourceFile, string SourceFileExt, string DestFolder, string DestFile, bool IsRowValid)>();
             foreach (MusicFileInfo item in musicFileInfoService.MusicFileInfos)
             {
                 MusicFileInfosSlim.Add((item.IsFileChecked, item.SourceFolder, item.SourceFile, item.SourceFileExt, item.DestFolder, item.DestFile, item.IsRowValid));
