@@ -160,55 +160,55 @@ namespace PLMusicFileCollecter
 			}
 		}
 
-		internal static void OpenFolder(Window owner,string path1, string path2)
+		internal static void OpenFolder(Window owner,string folderPath, string itemName)
 		{
-			string f1, f2, target, d1, d2;
+			string item, folder, target, quotedTarget, quotedFolder;
 
-			if (string.IsNullOrWhiteSpace(path1))
+			if (string.IsNullOrWhiteSpace(folderPath))
 			{
 				CustomMsgBox.Show(owner, "フォルダーが開けません", "メッセージ");
 				return;
 			}
 
-			f2 = path1.Trim(' ');
+			folder = folderPath.Trim(' ');
 
-			if (string.IsNullOrEmpty(path2))
-				f1 = string.Empty;
+			if (string.IsNullOrEmpty(itemName))
+				item = string.Empty;
 			else
-				f1 = path2.Trim(' ');
+				item = itemName.Trim(' ');
 
 			try
 			{
-				// path2 is a name inside path1. When it exists, Explorer opens path1 with that
-				// item selected. Otherwise Explorer falls back to opening path1 itself.
-				target = Path.Combine(f2, f1);
+				// itemName is a name inside folderPath. When it exists, Explorer opens folderPath
+				// with that item selected. Otherwise Explorer falls back to opening folderPath itself.
+				target = Path.Combine(folder, item);
 				if (target.Contains(" "))
 				{
-					d1 = "\"" + target + "\"";
+					quotedTarget = "\"" + target + "\"";
 				}
 				else
 				{
-					d1 = target;
+					quotedTarget = target;
 				}
-				if (f2.Contains(" "))
+				if (folder.Contains(" "))
 				{
-					d2 = "\"" + f2 + "\"";
+					quotedFolder = "\"" + folder + "\"";
 				}
 				else
 				{
-					d2 = f2;
+					quotedFolder = folder;
 				}
 
 				if (Directory.Exists(target) || File.Exists(target))
 				{
-					if (f1.Length > 0)
-						Process.Start("explorer.exe", "/select," + d1);
+					if (item.Length > 0)
+						Process.Start("explorer.exe", "/select," + quotedTarget);
 					else
-						Process.Start("explorer.exe", d1);
+						Process.Start("explorer.exe", quotedTarget);
 				}
-				else if (Directory.Exists(f2))
+				else if (Directory.Exists(folder))
 				{
-					Process.Start("explorer.exe", d2);
+					Process.Start("explorer.exe", quotedFolder);
 				}
 				else
 				{
