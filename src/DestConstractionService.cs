@@ -484,12 +484,10 @@ namespace PLMusicFileCollecter
                         filenameB.Append(preInfo.SourceFileExt.Length > 0 ? preInfo.SourceFileExt.Substring(1) : string.Empty);
                         break;
                     case UnitType.fileupdate:
-                        DateTime dtu = mi.LastWriteTime;
-                        MakeDateTimePart(unit, dtu, filenameB);
+                        MakeDateTimePart(unit, mi.LastWriteTime, filenameB);
                         break;
                     case UnitType.now:
-                        DateTime dta = DateTime.Now;
-                        MakeDateTimePart(unit, dta, filenameB);
+                        MakeDateTimePart(unit, DateTime.Now, filenameB);
                         break;
                     case UnitType.serial:
                         // Serial index -1 gives 0; otherwise e.g. index 2 with StartNum 1 and

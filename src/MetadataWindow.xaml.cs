@@ -110,8 +110,7 @@ namespace PLMusicFileCollecter
             // 音楽ファイルのプロパティ
             var profileText = FFmpegService.GetProfileText(filePath);
             // Read before the tags, so the property line is filled even when tag reading fails.
-            var audioInfo = FFmpegService.GetAudioInfo(profileText);
-            TextBoxMusicFileProperty.Text = audioInfo;
+            TextBoxMusicFileProperty.Text = FFmpegService.GetAudioInfo(profileText);
 
             // 音楽ファイルのメタデータ
             try
